@@ -242,7 +242,7 @@ namespace Lorvevo.Free
 					OsVersionInfo info = default(OsVersionInfo);
 					// The return value of GetVersionEx is not checked. If the call fails,
 					// ProductType stays 0 and the method reports a workstation.
-					info.InfoSize = StringResolver.ConvertToInt((object)info, 351, 349); GetVersionEx(ref info);
+					info.InfoSize = Marshal.SizeOf(info); GetVersionEx(ref info);
                     
                     // A ProductType of 1 is a workstation. Higher values, such as a domain
                     // controller or a server, count as server.
