@@ -214,13 +214,13 @@ namespace Lorvevo.Free
 						// The collection and searcher are disposed even when the loop returns
 						// early or throws.
 						if (results != null)
-							((System.IDisposable)results).Dispose();    
+							results.Dispose();    
 					} 
 				}
 				finally
 				{ 
 					if (searcher != null)
-						((System.IDisposable)searcher).Dispose(); 
+						searcher.Dispose(); 
 				} 
 			}
 			catch (System.Exception)
