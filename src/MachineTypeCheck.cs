@@ -158,7 +158,7 @@ namespace Lorvevo.Free
         /// <returns></returns>
 		private static bool MatchesWmiSetting()
 		{   
-			System.Management.ManagementScope scope = default(System.Management.ManagementScope);
+			ManagementScope scope = null;
 
 			try
 			{
@@ -166,26 +166,26 @@ namespace Lorvevo.Free
 				// each with its own threshold.
 				if (Environment.OSVersion.Version.Major >= 6)
 				{ 
-					scope = new System.Management.ManagementScope(StringResolver.DecodeString(630327681)); 
+					scope = new ManagementScope(StringResolver.DecodeString(630327681)); 
 				}
 				else
 				{ 
-					scope = new System.Management.ManagementScope(@"root\cimv2"); 
+					scope = new ManagementScope(@"root\cimv2"); 
 				}
             
-				System.Management.ObjectQuery query = new System.Management.ObjectQuery(StringResolver.DecodeString(630327680));
+				ObjectQuery query = new ObjectQuery(StringResolver.DecodeString(630327680));
 
-				System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(scope, query);
+				ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
 
 				try
 				{ 
-					System.Management.ManagementObjectCollection results = searcher.Get();
+					ManagementObjectCollection results = searcher.Get();
 
 					try
 					{ 
 						// The first row that meets the threshold returns true. Rows that don't are
 						// skipped rather than ending the loop.
-						foreach (System.Management.ManagementObject item in results)    
+						foreach (ManagementObject item in results)    
 						{                          
 							if (Environment.OSVersion.Version.Major >= 6)
 							{ 
@@ -223,7 +223,7 @@ namespace Lorvevo.Free
 						searcher.Dispose(); 
 				} 
 			}
-			catch (System.Exception)
+			catch (Exception)
 			{ 
 			}
 
@@ -252,7 +252,7 @@ namespace Lorvevo.Free
 					} 
 				} 
 			}
-			catch (System.Exception)
+			catch (Exception)
 			{ 
 			}
 
