@@ -95,8 +95,7 @@ namespace Lorvevo.Free
 			try
 			{ 
 				string vendor = null, version = null;
-				ManagementScope scope = null;
-				scope = new ManagementScope(@"root\cimv2");
+				ManagementScope scope = new ManagementScope(@"root\cimv2");
 
 				ObjectQuery query = new ObjectQuery("SELECT Vendor, Version FROM Win32_BIOS");  
                 
