@@ -237,18 +237,17 @@ namespace Lorvevo.Free
 		{ 
 			try
 			{ 
-                {
-					OsVersionInfo info = default(OsVersionInfo);
-					// The return value of GetVersionEx is not checked. If the call fails,
-					// ProductType stays 0 and the method reports a workstation.
-					info.InfoSize = Marshal.SizeOf(info); GetVersionEx(ref info);
-                    
-                    // A ProductType of 1 is a workstation. Higher values, such as a domain
-                    // controller or a server, count as server.
-                    if (info.ProductType > 1)
-					{  
-						return true; 
-					} 
+				OsVersionInfo info = default(OsVersionInfo);
+				// The return value of GetVersionEx is not checked. If the call fails,
+				// ProductType stays 0 and the method reports a workstation.
+				info.InfoSize = Marshal.SizeOf(info);
+				GetVersionEx(ref info);
+                
+                // A ProductType of 1 is a workstation. Higher values, such as a domain
+                // controller or a server, count as server.
+                if (info.ProductType > 1)
+				{  
+					return true; 
 				} 
 			}
 			catch (Exception)
