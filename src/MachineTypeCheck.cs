@@ -188,8 +188,7 @@ namespace Lorvevo.Free
 						{                          
 							if (Environment.OSVersion.Version.Major >= 6)
 							{ 
-								object newValue = item[StringResolver.DecodeString(630327682)]; 
-								int newSetting = StringResolver.ConvertToInt(newValue, 594, 595);
+								int newSetting = StringResolver.ConvertToInt(item[StringResolver.DecodeString(630327682)], 594, 595);
 
 								if (newSetting >= 2)
 								{ 
@@ -198,8 +197,7 @@ namespace Lorvevo.Free
 							}       
 							else
 							{ 
-								object oldValue = item[StringResolver.DecodeString(630327683)]; 
-								int oldSetting = StringResolver.ConvertToInt(oldValue, 40, 41);
+								int oldSetting = StringResolver.ConvertToInt(item[StringResolver.DecodeString(630327683)], 40, 41);
 
 								if (oldSetting == 1)
 								{ 
